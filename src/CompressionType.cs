@@ -1,0 +1,6 @@
+public enum CompressionType
+{
+    GZip,
+    BZip2,
+    Zip,
+}
