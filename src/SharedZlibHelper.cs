@@ -301,7 +301,9 @@ public class SharedZlibHelper
                 return new GZipOutputStream(inputStream);
             
             case CompressionType.Zip:
-                return new ZipOutputStream(inputStream);
+                ZipOutputStream zipOutputStream = new ZipOutputStream(inputStream);
+                zipOutputStream.PutNextEntry(new ZipEntry("data"));
+                return zipOutputStream;
             
             default:
                 return new GZipOutputStream(inputStream);
@@ -319,7 +321,9 @@ public class SharedZlibHelper
                 return new GZipInputStream(inputStream);
                 
             case CompressionType.Zip:
-                return new ZipInputStream(inputStream);
+                ZipInputStream zipInputStream = new ZipInputStream(inputStream);
+                zipInputStream.GetNextEntry();
+                return zipInputStream;
             
             default:
                 return new GZipInputStream(inputStream);

@@ -16,6 +16,7 @@ public class SharedZlibHelperTests
     [Theory]
     [InlineData(CompressionType.GZip)]
     [InlineData(CompressionType.BZip2)]
+    [InlineData(CompressionType.Zip)]
     public void BytesRoundTrip(CompressionType provider)
     {
         SharedZlibHelper.CompressionProvider = provider;
