@@ -80,6 +80,7 @@ public class Scheduler
                 // timing.
                 si.elapsed  = 0f;
                 si.lastToggle = 0f;
+                si.isToggle = false;
             }
             else
             {
@@ -104,7 +105,7 @@ public class Scheduler
                     if (si.elapsed >= si.delay)
                     {
                         si.isToggle = true;
-                        dt += (si.elapsed - si.delay);
+                        dt = si.elapsed - si.delay;
                     }
                 }
                 else

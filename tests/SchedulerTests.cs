@@ -63,4 +63,36 @@ public class SchedulerTests
         Frames(2);
         Assert.Single(_calls);
     }
+
+    [Fact]
+    public void FirstCallAfterADelayGetsThePartOfTheFramePastTheDelay()
+    {
+        Scheduler.Schedule(Record, 0, 1);
+        Frames(3);
+        Assert.Empty(_calls);
+        Frames(1);
+        Assert.Equal(0.2f, Assert.Single(_calls), 3);
+
+        // With a delta, the first interval call comes once the delta has run past the delay.
+        _calls.Clear();
+        Scheduler._scheduleFuns.Clear();
+        Scheduler.Schedule(Record, 0.5f, 1);
+        Frames(4);
+        Assert.Empty(_calls);
+        Frames(1);
+        Assert.Equal(new[] { 0.5f }, _calls);
+    }
+
+    [Fact]
+    public void RescheduledRunningEntryWaitsOutItsDelayAgain()
+    {
+        Scheduler.Schedule(Record, 0, 1);
+        Frames(4);
+        Scheduler.Schedule(Record, 0, 1);
+        _calls.Clear();
+        Frames(3);
+        Assert.Empty(_calls);
+        Frames(1);
+        Assert.Equal(0.2f, Assert.Single(_calls), 3);
+    }
 }
