@@ -218,12 +218,12 @@ public class SharedZlibHelper
         return afterData;
     }
    
-    public void DeCompressAsync(  List<String>                            stringsToCompress,
+    public void DeCompressAsync(  List<String>                            stringsToDecompress,
                                   List<int>                               tags,
                                   OnSharedZlibHelperAsyncFinish           callback)
     {
         _onHandleFinish               = callback;
-        _stringsToHandle                = stringsToCompress;
+        _stringsToHandle                = stringsToDecompress;
         _tags                           = tags;
         _isFinish                       = false;
         Scheduler.Schedule(             new SchedulerFun(OnTickCompress));
@@ -290,23 +290,23 @@ public class SharedZlibHelper
     /// <summary>
     /// Must stay paired with InputStream case for case, or compressed data cannot be read back.
     /// </summary>
-    private static Stream OutputStream(Stream inputStream)
+    private static Stream OutputStream(Stream baseStream)
     {
         switch (CompressionProvider)
         {
             case CompressionType.BZip2:
-                return new BZip2OutputStream(inputStream);
+                return new BZip2OutputStream(baseStream);
             
             case CompressionType.GZip:
-                return new GZipOutputStream(inputStream);
+                return new GZipOutputStream(baseStream);
             
             case CompressionType.Zip:
-                ZipOutputStream zipOutputStream = new ZipOutputStream(inputStream);
+                ZipOutputStream zipOutputStream = new ZipOutputStream(baseStream);
                 zipOutputStream.PutNextEntry(new ZipEntry("data"));
                 return zipOutputStream;
             
             default:
-                return new GZipOutputStream(inputStream);
+                return new GZipOutputStream(baseStream);
         }
     }
     
