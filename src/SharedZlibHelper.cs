@@ -51,18 +51,14 @@ public class SharedZlibHelper
     {
         // Uses Encoding.Default, so the result must be read back with DeCompress rather than
         // DeCompressUtf8.
-        byte[] preData = CompressToByte(stringToCompress);
-        string afterData = Convert.ToBase64String(preData);
-        return afterData;
+        return Convert.ToBase64String(CompressToByte(stringToCompress));
     }
     
     public static string CompressToUtf8(string stringToCompress)
     {
         try
         {
-            byte[] preData = CompressToByteUtf8(stringToCompress);
-            string afterData = Convert.ToBase64String(preData);
-            return afterData;
+            return Convert.ToBase64String(CompressToByteUtf8(stringToCompress));
         }
         catch
         {
@@ -129,8 +125,7 @@ public class SharedZlibHelper
         {
             try
             {
-                string stringHandled = Compress(_stringsToHandle[i]);
-                _stringsHandled.Add(stringHandled);
+                _stringsHandled.Add(Compress(_stringsToHandle[i]));
             }
             catch
             {
@@ -152,8 +147,7 @@ public class SharedZlibHelper
         {
             try
             {
-                string stringHandled = CompressToUtf8(_stringsToHandle[i]);
-                _stringsHandled.Add(stringHandled);
+                _stringsHandled.Add(CompressToUtf8(_stringsToHandle[i]));
             }
             catch
             {
@@ -166,14 +160,12 @@ public class SharedZlibHelper
     
     public static Byte[] CompressToByte(string stringToCompress)
     {
-        Byte[] preData = Encoding.Default.GetBytes(stringToCompress);  
-        return Compress(preData);
+        return Compress(Encoding.Default.GetBytes(stringToCompress));
     }
     
     public static Byte[] CompressToByteUtf8(string stringToCompress)
     {
-        Byte[] preData = Encoding.UTF8.GetBytes(stringToCompress);  
-        return Compress(preData);
+        return Compress(Encoding.UTF8.GetBytes(stringToCompress));
     }
 
     public static string DeCompress(string stringToDecompress)
@@ -238,8 +230,7 @@ public class SharedZlibHelper
         {
             try
             {
-                string stringHandled = DeCompress(_stringsToHandle[i]);
-                _stringsHandled.Add(stringHandled);
+                _stringsHandled.Add(DeCompress(_stringsToHandle[i]));
             }
             catch
             {
